@@ -60,6 +60,10 @@ namespace mbReader
         public static int CurrentList = 0;
 		public static ListView[] lstTools;
 		public static List<string> LogString = new List<string>();
+		public static string sVersion;
+		public static bool bWorkProgramLicenced = false;
+		public static long ProcId, iLicence;
+		public static int iProg = 0x1d02;
 
 		/// <summary>
 		/// Расчёт CRC для Modbus
@@ -138,6 +142,7 @@ namespace mbReader
 					reg1.Close();
 
 					if ((sSerial == sCPUserialNumber) && (iRegistered == 1)) bLimit = false;
+					if (!bLimit) iLicence = Convert.ToInt64(sSerial, 16);
 				}
 			}
 
@@ -168,6 +173,7 @@ namespace mbReader
 			mnuStop.Enabled = false;
 			mnuContinue.Enabled = false;
 			spbCountTime.Value = 0;
+			sVersion = sSplit[1];
 			sslVersion.Text = "Версия " + sSplit[1];
 			sslError.ToolTipText = "Ошибок: " + (Err.ErrCRC + Err.ErrNoAnswer + Err.ErrPortBusy).ToString() + "\nОшибок CRC: " + Err.ErrCRC.ToString() +
 				"\nОшибок связи: " + Err.ErrNoAnswer.ToString() + "\nПорт занят: " + Err.ErrPortBusy.ToString();
@@ -200,6 +206,7 @@ namespace mbReader
 						for (int l = 0; l < iCountRegistr.Count(); l++) iCountRegistr[l] = int.Parse(sSp[l]);
 					}
 					if (sSplited[0] == "TypeData") if ((sSplited[1] == "Float") || (sSplited[1] == "float")) iTypeRegistr = 1;
+					if (sSplited[0] == "TypeData" && sSplited[1] == "Hex") iTypeRegistr = 2;
 					if (sSplited[0] == "Interval") iTime = int.Parse(sSplited[1]);
 					if (sSplited[0] == "CountInterval") iCountTime = int.Parse(sSplited[1]);
 					if (sSplited[0] == "Log")
@@ -237,7 +244,8 @@ namespace mbReader
 
 			nicMain.ShowBalloonTip(10000);
 
-			if (ProgramTrial())
+			bWorkProgramLicenced = !ProgramTrial();
+			if (!bWorkProgramLicenced)
 			{
 				RegistryKey reg0 = Registry.CurrentUser.OpenSubKey("Software", true);
 
@@ -270,6 +278,7 @@ namespace mbReader
 					}
 				}
 			}
+			ChangeSettings = mnuSettings.Enabled;
 		}
 
 		private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
@@ -811,6 +820,16 @@ namespace mbReader
 		{
 			string CID1;
 
+			CID1 = "";
+			ManagementClass mos = new ManagementClass("Win32_Processor");
+			ManagementObjectCollection moc = mos.GetInstances();
+			foreach (ManagementObject mo in moc)
+			{
+				CID1 = mo["ProcessorId"].ToString();
+				break;
+			}
+			ProcId = Convert.ToInt64(CID1, 16);
+
 			RegistryKey reg0 = Registry.CurrentUser.OpenSubKey("Software", true);
 
 			RegistryKey reg1 = reg0.OpenSubKey("p000001d02", true);
@@ -819,20 +838,15 @@ namespace mbReader
 			{
 				if ((int)reg1.GetValue("Registered") == 0)
 				{
-					CID1 = "";
-					ManagementClass mos = new ManagementClass("Win32_Processor");
-					ManagementObjectCollection moc = mos.GetInstances();
-					foreach (ManagementObject mo in moc)
-					{
-						CID1 = mo["ProcessorId"].ToString();
-						break;
-					}
-
 					reg1.SetValue("Registered", 1);
 				}
 
 				reg1.Close();
 			}
+
+			frmLicence frmLic = new frmLicence();
+			frmLic.StartPosition = FormStartPosition.CenterScreen;
+			frmLic.Show();
 		}
 
 		private void mnuContinue_Click(object sender, EventArgs e)
