@@ -90,10 +90,11 @@ namespace mbReader.Tests
             return (T)frm.Controls.Find(sName, true).Single();
         }
 
+        /// <summary>The rows of a tab, as the poll wrote them: the cells joined by ';'</summary>
         public static string[] Rows(int iList)
         {
             return frmMain.lstTools[iList].Items.Cast<ListViewItem>()
-                .Select(it => string.Join(";", it.SubItems.Cast<ListViewItem.ListViewSubItem>().Skip(1).Select(s => s.Text))).ToArray();
+                .Select(it => string.Join(";", it.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
         }
 
         /// <summary>Answers the next MessageBox by the button with this text once it opens</summary>

@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using mbReader;
+using Xunit;
+
+namespace mbReader.Tests
+{
+    public class TrialTests
+    {
+        [Fact]
+        public void TrialEndsAfterFiveStarts()
+        {
+            Harness.Folder(Harness.Cfg("4000", "2"));
+            frmMain frm;
+            int iRunCount;
+            do
+            {
+                frm = Harness.Start();
+                Assert.True(Harness.Menu(frm, "mnuDevice").Enabled);
+                Assert.Equal(1, Harness.Control<TabControl>(frm, "tbcMain").TabCount);
+                frm.Close();
+                using (RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\p000001d02"))
+                    iRunCount = (int)reg.GetValue("RunCount");
+            } while (iRunCount < 5);
+
+            frm = Harness.Start();
+            DateTime tEnd = DateTime.Now.AddSeconds(0.5);
+            Harness.Pump(() => DateTime.Now > tEnd);
+
+            foreach (string sMenu in new[] { "mnuSaveAs", "mnuDevice", "mnuSettings", "mnuClearField", "mnuClearCounters" })
+                Assert.False(Harness.Menu(frm, sMenu).Enabled, sMenu);
+            Assert.Equal(0, Harness.Control<TabControl>(frm, "tbcMain").TabCount);
+            frm.Close();
+        }
+    }
+}
