@@ -97,8 +97,8 @@ namespace mbReader.Tests
                 .Select(it => string.Join(";", it.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
         }
 
-        /// <summary>Answers the next MessageBox by the button with this text once it opens</summary>
-        public static void Answer(string sButton)
+        /// <summary>Answers the next modal dialog by the button with this text once it opens (a file dialog with this file name)</summary>
+        public static void Answer(string sButton, string sFileName = null)
         {
             System.Windows.Forms.Timer tmr = new System.Windows.Forms.Timer { Interval = 100 };
             tmr.Tick += (s, e) =>
@@ -106,6 +106,7 @@ namespace mbReader.Tests
                 Form frmBox = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
                 if (frmBox == null) return;
                 tmr.Dispose();
+                if (sFileName != null) frmBox.Controls.OfType<ComboBox>().First(c => c.Text == "").Text = sFileName;
                 frmBox.Controls.OfType<Button>().Single(b => b.Text == sButton).PerformClick();
             };
             tmr.Start();

@@ -83,6 +83,20 @@ namespace mbReader.Tests
         }
 
         [Fact]
+        public void SaveAsWritesTheTab()
+        {
+            string sDir = Harness.Folder(Harness.Cfg("4000", "2"));
+            frmMain frm = Harness.Start();
+            Harness.Poll(frm);
+
+            Harness.Answer("Save", Path.Combine(sDir, "saved.csv"));
+            Harness.Click(frm, "mnuSaveAs");
+
+            Assert.Equal(Harness.Rows(0).Select(r => r + ";"), File.ReadAllLines(Path.Combine(sDir, "saved.csv")));
+            frm.Close();
+        }
+
+        [Fact]
         public void ConfigurationIsReadAndWrittenBackOnExit()
         {
             string[] sCfg = File.ReadAllLines(Harness.Shipped).Select(l => l.Replace("Log=True", "Log=False").Replace("Float", "Hex")).ToArray();
