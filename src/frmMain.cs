@@ -278,6 +278,7 @@ namespace mbReader
 					}
 				}
 			}
+			// Вкладки по конфигурации, если пробный период не окончен
 			ChangeSettings = mnuSettings.Enabled;
 		}
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using mbReader;
 using Xunit;
 
@@ -29,7 +30,7 @@ namespace mbReader.Tests
             Directory.CreateDirectory(sDir);
             Directory.SetCurrentDirectory(sDir);
             Assert.Equal(0, symlink(Environment.GetEnvironmentVariable("MBREADER_COM1"), "COM1"));
-            if (cfg.Length > 0) File.WriteAllLines("mbReader.cfg", cfg);
+            File.WriteAllLines("mbReader.cfg", cfg);
             return sDir;
         }
 
@@ -88,6 +89,13 @@ namespace mbReader.Tests
         public static T Control<T>(Form frm, string sName) where T : Control
         {
             return (T)frm.Controls.Find(sName, true).Single();
+        }
+
+        /// <summary>A value of the program's registry key, as the trial keeps it</summary>
+        public static object Value(string sName)
+        {
+            using (RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\p000001d02"))
+                return reg == null ? null : reg.GetValue(sName);
         }
 
         /// <summary>The rows of a tab, as the poll wrote them: the cells joined by ';'</summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using mbReader;
 using Xunit;
 
@@ -10,12 +9,6 @@ namespace mbReader.Tests
 {
     public class LicenceTests
     {
-        static object Value(string sName)
-        {
-            using (RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\p000001d02"))
-                return reg == null ? null : reg.GetValue(sName);
-        }
-
         static frmLicence OpenLicence(frmMain frm)
         {
             Harness.Click(frm, "mnuLicens");
@@ -34,7 +27,7 @@ namespace mbReader.Tests
             for (int i = 0; i < 2; i++)
             {
                 frmLicence frmLic = OpenLicence(frm);
-                Assert.Equal(1, Value("Registered"));
+                Assert.Equal(1, Harness.Value("Registered"));
                 Assert.Equal(sId, Harness.Control<TextBox>(frmLic, "txbIdPc").Text);
                 Assert.Equal(0x1d02.ToString(), Harness.Control<TextBox>(frmLic, "txbIdPrg").Text);
                 frmLic.Close();
@@ -71,12 +64,12 @@ namespace mbReader.Tests
             OpenLicence(frm).Close();
             frm.Close();
             File.WriteAllText("licens.lic", "0000000000000000\n");
-            int iRunCount = (int)Value("RunCount");
+            int iRunCount = (int)Harness.Value("RunCount");
 
             frm = Harness.Start();
 
             Assert.False(frmMain.bWorkProgramLicenced);
-            Assert.Equal(iRunCount + 1, Value("RunCount"));
+            Assert.Equal(iRunCount + 1, Harness.Value("RunCount"));
             Assert.True(Harness.Menu(frm, "mnuDevice").Enabled);
             frm.Close();
         }

@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using mbReader;
 using Xunit;
 
@@ -21,8 +19,7 @@ namespace mbReader.Tests
                 Assert.True(Harness.Menu(frm, "mnuDevice").Enabled);
                 Assert.Equal(1, Harness.Control<TabControl>(frm, "tbcMain").TabCount);
                 frm.Close();
-                using (RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\p000001d02"))
-                    iRunCount = (int)reg.GetValue("RunCount");
+                iRunCount = (int)Harness.Value("RunCount");
             } while (iRunCount < 5);
 
             frm = Harness.Start();
