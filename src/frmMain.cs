@@ -39,7 +39,7 @@ namespace mbReader
 		/// </summary>
         public static string sPort = "COM1";
         public static int iSpeed = 9600;
-        public static int[] iStartRegistr, iCountRegistr;
+        public static int[] iStartRegistr = { 4000 }, iCountRegistr = { 2 };
         public static int iTypeRegistr = 1;
         public static int iTime = 1;
         public static int iCount = 1;
@@ -407,13 +407,14 @@ namespace mbReader
 
 		private void Opros()
         {
+			SerialPort SP = null;
             try
             {
                 int i, iN, k, j;
 				Int16 iCRC;
 
-				SerialPort SP = new SerialPort("COM1", 9600, Parity.None, 8, StopBits.One);
-				FileStream fos;
+				SP = new SerialPort("COM1", 9600, Parity.None, 8, StopBits.One);
+				FileStream fos = null;
 				StreamWriter sw;
 				string sString;
 				byte[] Data = new byte[UARTBUFFERLENGTH];
@@ -428,7 +429,7 @@ namespace mbReader
 
 				for (int z = 0; z < iDeviceCount; z++)
 				{
-					float[,] fVal = new float[MAXDEVICEINLINE, 20];
+					float[,] fVal = new float[MAXDEVICEINLINE, UARTBUFFERLENGTH / 2];
 					int[] iFrequency = new int[MAXDEVICEINLINE];
 
 					i = 0;
@@ -456,7 +457,7 @@ namespace mbReader
 								SP.Read(Data, 0, k);
 								if (CompareCRC(Data, k))
 								{
-									if (k < 8)
+									if (k < 7)
 									{
 										if (Data[2] == 0x02)
 										{
@@ -532,7 +533,8 @@ namespace mbReader
 											}
 											catch (Exception E)
 											{
-												LogString.Add(DateTime.Now + "    " + E.ToString());
+												lock (LogString) LogString.Add(DateTime.Now + "    " + E.ToString());
+												if (fos != null) fos.Close();
 											}
 										}
 									}
@@ -579,7 +581,7 @@ namespace mbReader
 							if (iCount > 1 && iFrequency[iN] > 0)
 							{
 								sString = "";
-								for (int l = 0; l < iCountRegistr[iN] / 2; l++) sString += (fVal[iN, l] / iFrequency[iN]).ToString() + ";";
+								for (int l = 0; l < (iTypeRegistr == 2 ? iCountRegistr[iN] : iCountRegistr[iN] / 2); l++) sString += (fVal[iN, l] / iFrequency[iN]).ToString() + ";";
 								sw.WriteLine(sString);
 							}
 
@@ -589,7 +591,7 @@ namespace mbReader
 						}
 						catch (Exception E)
 						{
-							LogString.Add(DateTime.Now + "    " + E.ToString());
+							lock (LogString) LogString.Add(DateTime.Now + "    " + E.ToString());
 						}
 					}
 
@@ -599,9 +601,11 @@ namespace mbReader
 			}
 			catch (Exception E)
 			{
-				LogString.Add(DateTime.Now + "    " + E.ToString());
+				lock (LogString) LogString.Add(DateTime.Now + "    " + E.ToString());
 
 				Err.ErrPortBusy++;
+				bError = true;
+				SP.Close();
 			}
 
 			bCOMFree = true;
@@ -706,9 +710,9 @@ namespace mbReader
 			if (bError)
 			{
 				bError = false;
-				sslError.Text = "Ошибок: " + (Err.ErrCRC + Err.ErrNoAnswer).ToString();
-				sslError.ToolTipText = "Ошибок: " + (Err.ErrCRC + Err.ErrNoAnswer).ToString() + "\nОшибок CRC: " + Err.ErrCRC.ToString() +
-				"\nОшибок связи: " + Err.ErrNoAnswer.ToString();
+				sslError.Text = "Ошибок: " + (Err.ErrCRC + Err.ErrNoAnswer + Err.ErrPortBusy).ToString();
+				sslError.ToolTipText = "Ошибок: " + (Err.ErrCRC + Err.ErrNoAnswer + Err.ErrPortBusy).ToString() + "\nОшибок CRC: " + Err.ErrCRC.ToString() +
+				"\nОшибок связи: " + Err.ErrNoAnswer.ToString() + "\nПорт занят: " + Err.ErrPortBusy.ToString();
 			}
 
 			if (bCountTime)
@@ -795,7 +799,7 @@ namespace mbReader
 
 		private void tmrLog_Tick(object sender, EventArgs e)
 		{
-			if (LogString.Count > 0)
+			lock (LogString) if (LogString.Count > 0)
 			{
 				if (bLogFileWrite)
 				{

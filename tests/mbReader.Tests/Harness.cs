@@ -22,6 +22,17 @@ namespace mbReader.Tests
         [DllImport("libc")]
         static extern int symlink(string target, string linkpath);
 
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] buf, int bufsiz);
+
+        /// <summary>Where a symbolic link points (an open file, under /proc/self/fd)</summary>
+        public static string Target(string sLink)
+        {
+            byte[] Buf = new byte[4096];
+            int n = readlink(sLink, Buf, Buf.Length);
+            return n < 0 ? null : System.Text.Encoding.UTF8.GetString(Buf, 0, n);
+        }
+
         public static readonly string Shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mbReader.cfg");
 
         public static string Folder(params string[] cfg)

@@ -38,15 +38,37 @@ namespace mbReader.Tests
         [Fact]
         public void HexRegistersAreShownAsNumbers()
         {
-            Harness.Folder(Harness.Cfg("4020", "2", "Hex"));
+            Harness.Folder(Harness.Cfg("4020,4021,4100", "2,1,21", "Hex", iCountRead: 2));
             frmMain frm = Harness.Start();
-            Assert.Equal(3, frmMain.lstTools[0].Columns.Count);
+            Assert.Equal(new[] { 3, 2, 22 }, frmMain.lstTools.Select(l => l.Columns.Count));
 
             Harness.Poll(frm);
 
-            Assert.EndsWith("; 4660;255;", Harness.Rows(0).Single());
+            string s4100 = string.Join(";", Enumerable.Range(1, 21)) + ";";
+            Assert.All(Harness.Rows(0), r => Assert.EndsWith("; 4660;255;", r));
+            Assert.All(Harness.Rows(1), r => Assert.EndsWith("; 255;", r));
+            Assert.All(Harness.Rows(2), r => Assert.EndsWith("; " + s4100, r));
+            Assert.Equal(2, Harness.Rows(2).Length);
             Assert.EndsWith("; 4660;255;", File.ReadAllLines("dev1_4020.csv")[0]);
-            Assert.Empty(File.ReadAllLines("dev1_4020aver.csv"));
+            Assert.Equal(new[] { "4660;255;" }, File.ReadAllLines("dev1_4020aver.csv"));
+            Assert.Equal(new[] { "255;" }, File.ReadAllLines("dev1_4021aver.csv"));
+            Assert.Equal(new[] { s4100 }, File.ReadAllLines("dev1_4100aver.csv"));
+            frm.Close();
+        }
+
+        [Fact]
+        public void FailedPollClosesThePort()
+        {
+            Harness.Folder(Harness.Cfg("4020", "2", "Hex"));
+            Directory.CreateDirectory("dev1_4020.csv");
+            frmMain frm = Harness.Start();
+            int iBusy = frmMain.Err.ErrPortBusy;
+
+            Harness.Poll(frm);
+
+            Assert.Equal(iBusy + 1, frmMain.Err.ErrPortBusy);
+            string sPty = Harness.Target(Environment.GetEnvironmentVariable("MBREADER_COM1"));
+            Assert.DoesNotContain(sPty, Directory.GetFiles("/proc/self/fd").Select(Harness.Target));
             frm.Close();
         }
 
@@ -91,7 +113,7 @@ namespace mbReader.Tests
             Assert.EndsWith(" - нет ответа", Harness.Rows(0).Single());
             Assert.Equal(iErrors + 1, frmMain.Err.ErrNoAnswer);
             ToolStripItem sslError = Harness.Control<StatusStrip>(frm, "stsMain").Items["sslError"];
-            Assert.Equal("Ошибок: " + (frmMain.Err.ErrCRC + frmMain.Err.ErrNoAnswer), sslError.Text);
+            Assert.Equal("Ошибок: " + (frmMain.Err.ErrCRC + frmMain.Err.ErrNoAnswer + frmMain.Err.ErrPortBusy), sslError.Text);
 
             Harness.Click(frm, "mnuClearCounters");
 

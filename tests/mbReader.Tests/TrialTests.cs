@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using mbReader;
 using Xunit;
@@ -10,7 +11,9 @@ namespace mbReader.Tests
         [Fact]
         public void TrialEndsAfterFiveStarts()
         {
-            Harness.Folder(Harness.Cfg("4000", "2"));
+            // The first start has no mbReader.cfg yet: the first close writes it
+            Harness.Folder();
+            File.Delete("mbReader.cfg");
             frmMain frm;
             int iRunCount;
             do
@@ -19,6 +22,7 @@ namespace mbReader.Tests
                 Assert.True(Harness.Menu(frm, "mnuDevice").Enabled);
                 Assert.Equal(1, Harness.Control<TabControl>(frm, "tbcMain").TabCount);
                 frm.Close();
+                Assert.Contains("RegisterAddress=4000", File.ReadAllLines("mbReader.cfg"));
                 iRunCount = (int)Harness.Value("RunCount");
             } while (iRunCount < 5);
 
