@@ -97,6 +97,15 @@ namespace mbReader.Tests
             Menu(frm, sName).PerformClick();
         }
 
+        /// <summary>Opens a screen by its menu item and returns it once shown</summary>
+        public static T Open<T>(Form frm, string sMenu) where T : Form
+        {
+            Click(frm, sMenu);
+            T frmOpen = Application.OpenForms.OfType<T>().Single();
+            Application.DoEvents();
+            return frmOpen;
+        }
+
         public static T Control<T>(Form frm, string sName) where T : Control
         {
             return (T)frm.Controls.Find(sName, true).Single();

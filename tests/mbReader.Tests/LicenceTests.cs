@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 using mbReader;
 using Xunit;
@@ -9,14 +8,6 @@ namespace mbReader.Tests
 {
     public class LicenceTests
     {
-        static frmLicence OpenLicence(frmMain frm)
-        {
-            Harness.Click(frm, "mnuLicens");
-            frmLicence frmLic = Application.OpenForms.OfType<frmLicence>().Single();
-            Application.DoEvents();
-            return frmLic;
-        }
-
         [Fact]
         public void LicenceScreenShowsThisMachinesId()
         {
@@ -26,7 +17,7 @@ namespace mbReader.Tests
 
             for (int i = 0; i < 2; i++)
             {
-                frmLicence frmLic = OpenLicence(frm);
+                frmLicence frmLic = Harness.Open<frmLicence>(frm, "mnuLicens");
                 Assert.Equal(1, Harness.Value("Registered"));
                 Assert.Equal(sId, Harness.Control<TextBox>(frmLic, "txbIdPc").Text);
                 Assert.Equal(0x1d02.ToString(), Harness.Control<TextBox>(frmLic, "txbIdPrg").Text);
@@ -40,7 +31,7 @@ namespace mbReader.Tests
         {
             Harness.Folder(Harness.Cfg("4000", "2"));
             frmMain frm = Harness.Start();
-            frmLicence frmLic = OpenLicence(frm);
+            frmLicence frmLic = Harness.Open<frmLicence>(frm, "mnuLicens");
             Button btnLicence = Harness.Control<Button>(frmLic, "btnLicence");
             TextBox txbLicence = Harness.Control<TextBox>(frmLic, "txbLicence");
             Assert.Equal("", txbLicence.Text);
@@ -61,7 +52,7 @@ namespace mbReader.Tests
         {
             Harness.Folder(Harness.Cfg("4000", "2"));
             frmMain frm = Harness.Start();
-            OpenLicence(frm).Close();
+            Harness.Open<frmLicence>(frm, "mnuLicens").Close();
             frm.Close();
             File.WriteAllText("licens.lic", "0000000000000000\n");
             int iRunCount = (int)Harness.Value("RunCount");

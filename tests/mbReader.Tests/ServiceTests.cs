@@ -8,18 +8,12 @@ namespace mbReader.Tests
 {
     public class ServiceTests
     {
-        static frmSettings OpenSettings(frmMain frm)
-        {
-            Harness.Click(frm, "mnuSettings");
-            return Application.OpenForms.OfType<frmSettings>().Single();
-        }
-
         [Fact]
         public void SettingsRebuildTheTabsAndReachTheConfiguration()
         {
             Harness.Folder(Harness.Cfg("4000", "2"));
             frmMain frm = Harness.Start();
-            frmSettings frmSet = OpenSettings(frm);
+            frmSettings frmSet = Harness.Open<frmSettings>(frm, "mnuSettings");
             Assert.Equal("4000", Harness.Control<TextBox>(frmSet, "txbStartRegistr").Text);
             Assert.Equal("1", Harness.Control<TextBox>(frmSet, "txbDeviceAddress").Text);
 
@@ -49,7 +43,7 @@ namespace mbReader.Tests
         {
             Harness.Folder(Harness.Cfg("4000", "2"));
             frmMain frm = Harness.Start();
-            frmSettings frmSet = OpenSettings(frm);
+            frmSettings frmSet = Harness.Open<frmSettings>(frm, "mnuSettings");
 
             Harness.Control<TextBox>(frmSet, "txbCountRegistr").Text = "2,2";
             Harness.Answer("OK");
