@@ -16,7 +16,7 @@ namespace mbReader
 		const int UARTBUFFERLENGTH = 200;
 		const int MAXDEVICEINLINE = 50;
 		const int ILLEGAL_FUNCTION = 0x01;
-		const int ILLEGAN_DATA_ADDRESS = 0x02;
+		const int ILLEGAL_DATA_ADDRESS = 0x02;
 		const int ILLEGAL_DATA_VALUE = 0x03;
 		const int SLAVE_DEVICE_FAILURE = 0x04;
 		const int ACKNOWLEDGE = 0x05;
@@ -459,19 +459,19 @@ namespace mbReader
 								{
 									if (k < 7)
 									{
-										if (Data[2] == 0x02)
+										if (Data[2] == ILLEGAL_DATA_ADDRESS)
 										{
 											sAr[j, 0] = "Утройство " + (z + 1) + " - " + DateTime.Now + " - адрес не определен";
 											CurrentList = j;
 											bDataReady = true;
 										}
-										else if (Data[2] == 0x03)
+										else if (Data[2] == ILLEGAL_DATA_VALUE)
 										{
 											sAr[j, 0] = "Утройство " + (z + 1) + " - " + DateTime.Now + " - область данных не определена";
 											CurrentList = j;
 											bDataReady = true;
 										}
-										else if (Data[2] == 0x01)
+										else if (Data[2] == ILLEGAL_FUNCTION)
 										{
 											sAr[j, 0] = "Утройство " + (z + 1) + " - " + DateTime.Now + " - функция не определена";
 											CurrentList = j;
