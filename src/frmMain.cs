@@ -418,7 +418,6 @@ namespace mbReader
 				StreamWriter sw;
 				string sString;
 				byte[] Data = new byte[UARTBUFFERLENGTH];
-				int L = 0;
 
 				SP.PortName = sPort;
 				SP.Parity = Parity.None;
@@ -440,10 +439,10 @@ namespace mbReader
 						{
 							k = 0;
 							Data[k++] = (byte)iDeviceAddress[z];
-							Data[k++] = (byte)0x03;
+							Data[k++] = 0x03;
 							Data[k++] = (byte)(iStartRegistr[j] >> 8);
 							Data[k++] = (byte)(iStartRegistr[j]);
-							Data[k++] = (byte)0x00;
+							Data[k++] = 0x00;
 							Data[k++] = (byte)(iCountRegistr[j]);
 							iCRC = CRC16(Data, k);
 							Data[k++] = (byte)iCRC;
@@ -783,7 +782,7 @@ namespace mbReader
 				fos.Close();
 			}
 
-			savFilDlg.Dispose(); ;
+			savFilDlg.Dispose();
 		}
 
 		private void frmMain_KeyDown(object sender, KeyEventArgs e)
